@@ -145,7 +145,7 @@ namespace RenvaRex
         /// Returns null when loading fails. The failed project is first removed from the shared
         /// list and unloaded.
         /// </summary>
-        private SM_Project analyzeProject(string prjName, SM_ProjectList allProjectList)
+        internal static SM_Project analyzeProject(string prjName, SM_ProjectList allProjectList)
         {
             SM_Project project = allProjectList.CreateProject(prjName);
             if (project.LoadProject())
@@ -164,7 +164,7 @@ namespace RenvaRex
         /// <summary>
         /// Returns the list of clones in a project
         /// </summary>
-        private List<CloneSet> getClones(SM_Project project)
+        internal static List<CloneSet> getClones(SM_Project project)
         {
             int cloneIndex = 0;
             // The clone threshold is read from the stored smell threshold settings.

@@ -141,9 +141,9 @@ namespace RenvaRex
         }
 
         /// <summary>
-        /// Returns true only for exact "-C" or "-X". Any other argument containing a dash followed
-        /// by a word character ends the process, so an export path containing such a sequence (for
-        /// example "C:\my-out") is rejected too.
+        /// Returns true only for exact "-C" or "-X". Any other argument that starts with a dash
+        /// followed by a word character ends the process; a dash later in a path (for example
+        /// "C:\my-out") is allowed.
         /// </summary>
         private bool isExportOption(string exportOption)
         {
@@ -152,9 +152,9 @@ namespace RenvaRex
                 return true;
             }
 
-            // The match is unanchored: it finds "-x" anywhere in the string, not just at its
-            // start, and IgnoreCase makes "-c" and "-x" errors rather than options.
-            var reg = new Regex("-\\w", RegexOptions.IgnoreCase);
+            // The match is anchored at the start of the argument, and IgnoreCase makes "-c" and
+            // "-x" errors rather than options.
+            var reg = new Regex("^-\\w", RegexOptions.IgnoreCase);
             if (reg.Match(exportOption).Success)
             {
                 System.Console.Out.WriteLine("Argument error!! The specified export option is not valid: " + exportOption);

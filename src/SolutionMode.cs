@@ -1,5 +1,6 @@
 using Wellarex.BE;
 using Wellarex.BE.Export;
+using Utils = Wellarex.Utils;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

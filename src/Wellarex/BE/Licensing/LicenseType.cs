@@ -1,0 +1,4 @@
+namespace Wellarex.BE.Licensing
+{
+    enum LicenseType { TRIAL, PROFESSIONAL }
+}
