@@ -80,7 +80,7 @@ namespace RenvaRex.Tests
         }
 
         [Fact]
-        public void ImplementationSmellsAreDetectedAndTheUsersThresholdsOverrideTheShippedOnes()
+        public void ImplementationSmellsAndHotspotsAreDetectedAndTheUsersThresholdsOverrideTheShippedOnes()
         {
             string source = @"class Impl
 {
@@ -120,7 +120,10 @@ namespace RenvaRex.Tests
                 "Magic Number: The method uses the number 42.",
                 "Missing Default: The switch statement has no default case."
             };
-            Assert.Equal(expected, smellsOf(TestSupport.AnalyzeSources(source).ImplSmellList, "Impl"));
+            AnalyzedProject project = TestSupport.AnalyzeSources(source);
+            Assert.Equal(expected, smellsOf(project.ImplSmellList, "Impl"));
+            project.ComputeHotspots();
+            Assert.Equal(10, project.HotspotList.Single().SmellCount);
 
             string userConfig = Path.Combine(RegistryReader.getWellarexAppDataDir(), "SmellThreshold.config");
             File.WriteAllText(userConfig, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SmellThreshold.config"))
