@@ -10,7 +10,7 @@ namespace Wellarex.BE
     {
         public void SendAnalysisSummary(AnalyzedSolutionSummary summary, TelemetrySource source)
         {
-            Logger.getInstance().log("Spooler - Analysis summary of " + summary.Name + ": LOC " + summary.TotalLoc + ", design smells " + summary.TotalDesignSmells
+            Logger.getInstance().log("Spooler - Analysis summary of " + summary.Name + ": LOC " + summary.TotalLoc + ", types " + summary.TotalTypes + ", methods " + summary.TotalMethods + ", design smells " + summary.TotalDesignSmells
                 + ", implementation smells " + summary.TotalImplSmells + ", architecture smells " + summary.TotalArchSmells, LogMsgType.INFO, "", source);
         }
 

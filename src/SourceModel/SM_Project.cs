@@ -51,11 +51,6 @@ namespace SourceModel
             return namespaces;
         }
 
-        internal List<SM_SourceFile> GetSourceFiles()
-        {
-            return sourceFiles;
-        }
-
         internal int GetLoc()
         {
             return sourceFiles.Sum(f => SM_SourceFile.CountLines(f.Text));

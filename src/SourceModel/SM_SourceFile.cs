@@ -11,12 +11,10 @@ namespace SourceModel
 
         public SM_SourceFile(string path)
         {
-            Path = path;
             Text = File.ReadAllText(path);
             Tree = CSharpSyntaxTree.ParseText(Text, path: path);
         }
 
-        public string Path { get; private set; }
         public string Text { get; private set; }
         public SyntaxTree Tree { get; private set; }
 
