@@ -15,7 +15,6 @@ namespace Wellarex.BE
             this.analyzedProject = analyzedProject;
         }
 
-        public string ProjectName { get; private set; }
         public int Loc { get; private set; }
         public int TypeCount { get; private set; }
         public int MethodCount { get; private set; }
@@ -25,7 +24,6 @@ namespace Wellarex.BE
 
         public void ComputeSummary()
         {
-            ProjectName = analyzedProject.ProjectName;
             Loc = analyzedProject.GetProject().GetLoc();
             TypeCount = analyzedProject.GetProject().GetAllNamespaces().Sum(n => n.GetAllTypes().Count);
             MethodCount = analyzedProject.GetProject().GetAllNamespaces().Sum(n => n.GetAllTypes().Sum(t => t.Methods.Count));
