@@ -145,7 +145,7 @@ namespace RenvaRex
             sw.Close();
 
             string argument = "\"" + scriptFilePath + "\"";
-            Process proc = new Process
+            using Process proc = new Process
             {
                 StartInfo =
                 {
@@ -280,8 +280,10 @@ namespace RenvaRex
             }
             catch(Exception e)
             {
-                // Copy failures are only logged, and the run continues with whatever was copied.
+                // A partial copy would give wrong trend results, so a copy failure ends the run.
                 Logger.getInstance().log("RenvaRex - Exception occurred while copying git repo to temp folder" + e.Message, LogMsgType.ERROR, "", TelemetrySource.RENVAREX);
+                System.Console.Out.WriteLine("Exception occurred while copying git repo to temp folder" + e.Message);
+                Environment.Exit(1);
             }
         }
 

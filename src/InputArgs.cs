@@ -192,11 +192,10 @@ namespace RenvaRex
                     continue;
                 }
 
-                var setted_mode = setMode(mode, line);
-                // A header line only changes the mode and is not stored. Repeating the current
-                // section's header yields the same mode, so that header line falls through to the
-                // switch and is stored as data.
-                if (mode != setted_mode)
+                var setted_mode = setMode(0, line);
+                // A header line only changes the mode and is not stored, even when it repeats the
+                // current section's header.
+                if (setted_mode != 0)
                 {
                     mode = setted_mode;
                     continue;
