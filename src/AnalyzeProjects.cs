@@ -62,8 +62,8 @@ namespace RenvaRex
             // keeps an empty or null first entry from reaching that lookup.
             if (prjList.Count > 0 && prjList[0] != null)
             {
-                SM_GetRoslynObjects rslyn = new SM_GetRoslynObjects();
-                referencedProjectsList.AddRange(rslyn.GetReferencedProjectsWithProjectName(prjList[0], projectList));
+                SM_GetRoslynObjects roslynObjects = new SM_GetRoslynObjects();
+                referencedProjectsList.AddRange(roslynObjects.GetReferencedProjectsWithProjectName(prjList[0], projectList));
             }
 
             Logger.getInstance().log("Analyzing referenced and dependent projects. Total such projects: " + referencedProjectsList.Count);
@@ -129,11 +129,11 @@ namespace RenvaRex
 
         private bool isProjectAlreadySelected(List<SM_Project> projectList, string prjPath)
         {
-            foreach (SM_Project sm_project in projectList) //Project is already selected by the user, dont analyze it
+            foreach (SM_Project selectedProject in projectList) //Project is already selected by the user, dont analyze it
             {
                 // Paths are compared as exact strings, so the same file spelled differently counts
                 // as a separate project.
-                if (sm_project.GetProjectPath().Equals(prjPath))
+                if (selectedProject.GetProjectPath().Equals(prjPath))
                 {
                     return true;
                 }
@@ -168,7 +168,7 @@ namespace RenvaRex
         {
             int cloneIndex = 0;
             // The clone threshold is read from the stored smell threshold settings.
-            WellarexCloneDetector dcd = new WellarexCloneDetector(Wellarex.BE.Preferences.SmellThresholds.getInstance().getStoredSmellThresholdDTO().DUP_ABS_Threshold);
+            WellarexCloneDetector cloneDetector = new WellarexCloneDetector(Wellarex.BE.Preferences.SmellThresholds.getInstance().getStoredSmellThresholdDTO().DUP_ABS_Threshold);
 
             foreach (SM_Namespace ns in project.GetAllNamespaces())
             {
@@ -185,11 +185,11 @@ namespace RenvaRex
                     }
 
                     if (typeDef != null)
-                        dcd.setData(t, typeDef, ref cloneIndex);
+                        cloneDetector.setData(t, typeDef, ref cloneIndex);
                 }
             }
 
-            return dcd.getClones();
+            return cloneDetector.getClones();
         }
 
         private void prepareAnalyzedProjects()

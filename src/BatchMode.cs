@@ -293,7 +293,7 @@ namespace RenvaRex
             System.Console.Out.WriteLine("Analyzing projects in the specified versions..");
             TrendAnalysisProjects trendAnalysisProjects = new TrendAnalysisProjects();
             List<TrendAnalysisUnit> trendUnitList = trendAnalysisProjects.analyzeProjects_trend(null, batchOptions.versionList, batchOptions.tempFolderPath, batchOptions.gitBashPath, batchOptions.exemptProjectList);
-            executeGitTrend_(trendUnitList);
+            analyzeAndExportTrend(trendUnitList);
             double LOC = 0;
 
             foreach (TrendAnalysisUnit unit in trendUnitList)
@@ -304,9 +304,9 @@ namespace RenvaRex
             sendAnalysisSummary(trendUnitList, LOC);
         }
 
-        private void executeGitTrend_(List<TrendAnalysisUnit> dtoList)
+        private void analyzeAndExportTrend(List<TrendAnalysisUnit> trendUnitList)
         {
-            foreach (TrendAnalysisUnit unit in dtoList)
+            foreach (TrendAnalysisUnit unit in trendUnitList)
             {
                 foreach (AnalyzedProject analyzedProject in unit.AnalyzedProjectList)
                 {
@@ -318,12 +318,12 @@ namespace RenvaRex
                 }
             }
 
-            TrendAnalyzer trendAnalyzer = new TrendAnalyzer(dtoList);
+            TrendAnalyzer trendAnalyzer = new TrendAnalyzer(trendUnitList);
             trendAnalyzer.PopulateTrendAnalysisInfo();
 
             // The trial check comes after the analysis but before export, so a trial run over the
             // limit produces no CSV.
-            if (IsLicenseRestrictionsApplicableTrend(dtoList))
+            if (IsLicenseRestrictionsApplicableTrend(trendUnitList))
             {
                 System.Console.Out.WriteLine(AppConstants.LIMITED_FUNCTIONALITY_TRIAL);
                 Logger.getInstance().log("RenvaRex - " + AppConstants.LIMITED_FUNCTIONALITY_TRIAL, LogMsgType.WARNING, "", TelemetrySource.RENVAREX);
@@ -332,7 +332,7 @@ namespace RenvaRex
 
             Logger.getInstance().log("RenvaRex - Exporting analysis results");
             System.Console.Out.WriteLine("Exporting analysis results..");
-            trendExportCSV(dtoList);
+            trendExportCSV(trendUnitList);
         }
 
         private void sendAnalysisSummary(List<TrendAnalysisUnit> trendUnitList, double LOC)
@@ -417,7 +417,7 @@ namespace RenvaRex
             // This overload takes solutions directly; no git checkout or temp folder is involved.
             List<TrendAnalysisUnit> trendUnitList = trendAnalysisProjects.analyzeProjects_trend(null, batchOptions.solutionList, batchOptions.exemptProjectList);
 
-            executeGitTrend_(trendUnitList);
+            analyzeAndExportTrend(trendUnitList);
             double LOC = 0;
 
             foreach (TrendAnalysisUnit unit in trendUnitList)

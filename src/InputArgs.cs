@@ -24,12 +24,12 @@ namespace RenvaRex
         /// non-batch input by reading isBatchMode. Caller guarantees args.Length is at least 2,
         /// since args[1] is read unguarded.
         /// </summary>
-        internal void interpretInputAgrs(string[] args, InputCommand inputCommand, BatchOptions batchOptions)
+        internal void interpretInputArgs(string[] args, InputCommand inputCommand, BatchOptions batchOptions)
         {
             determineAnalysisMode(args, inputCommand);
             if (isTrendAnalysis(args[1]))
             {
-                determindTrendAnalysisSettings(args, inputCommand);
+                determineTrendAnalysisSettings(args, inputCommand);
             }
             else
             {
@@ -73,7 +73,7 @@ namespace RenvaRex
         /// Accepts "&lt;batch&gt; -trend [-C|-X] &lt;path&gt;"; the mode is forced to CSV even when
         /// -X is given, and only a message reports that.
         /// </summary>
-        private void determindTrendAnalysisSettings(string[] args, InputCommand inputCommand)
+        private void determineTrendAnalysisSettings(string[] args, InputCommand inputCommand)
         {
             inputCommand.isTrendAnalysis = true;
             inputCommand.exportMode = ExportMode.CSV;
@@ -165,9 +165,9 @@ namespace RenvaRex
             return false;
         }
 
-        private static void checkArgumentLength(int argLength, int desiredMinArgLenth)
+        private static void checkArgumentLength(int argLength, int desiredMinArgLength)
         {
-            if (argLength < desiredMinArgLenth)
+            if (argLength < desiredMinArgLength)
             {
                 System.Console.Out.WriteLine("Argument error!! Please specify appropriate arguments.\n");
                 Logger.getInstance().log("RenvaRex - Argument error!! Please specify appropriate arguments.");
@@ -192,12 +192,12 @@ namespace RenvaRex
                     continue;
                 }
 
-                var setted_mode = setMode(0, line);
+                var headerMode = setMode(0, line);
                 // A header line only changes the mode and is not stored, even when it repeats the
                 // current section's header.
-                if (setted_mode != 0)
+                if (headerMode != 0)
                 {
-                    mode = setted_mode;
+                    mode = headerMode;
                     continue;
                 }
 

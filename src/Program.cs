@@ -32,7 +32,7 @@ namespace RenvaRex
             InputCommand inputCommand = new InputCommand();
             BatchOptions batchOptions = new BatchOptions();
 
-            arguments.interpretInputAgrs(args, inputCommand, batchOptions);
+            arguments.interpretInputArgs(args, inputCommand, batchOptions);
             // Runs after argument parsing; all validation failures have already exited the
             // process.
             renvaRex.executeAsync(inputCommand, batchOptions);

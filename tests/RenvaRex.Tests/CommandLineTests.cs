@@ -46,7 +46,7 @@ namespace RenvaRex.Tests
             InputCommand inputCommand = new InputCommand();
             BatchOptions batchOptions = new BatchOptions();
 
-            new InputArgs().interpretInputAgrs(new[] { batchFile, folder }, inputCommand, batchOptions);
+            new InputArgs().interpretInputArgs(new[] { batchFile, folder }, inputCommand, batchOptions);
 
             Assert.True(inputCommand.isBatchMode);
             Assert.Equal(folder, inputCommand.exportFolderPath);

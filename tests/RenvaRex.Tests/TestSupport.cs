@@ -55,7 +55,7 @@ namespace RenvaRex.Tests
         {
             InputCommand inputCommand = new InputCommand();
             BatchOptions batchOptions = new BatchOptions();
-            new InputArgs().interpretInputAgrs(args, inputCommand, batchOptions);
+            new InputArgs().interpretInputArgs(args, inputCommand, batchOptions);
             AppManager appManager = new AppManager { LicenseType = LicenseType.TRIAL };
             if (!inputCommand.isBatchMode)
             {
