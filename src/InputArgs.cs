@@ -128,12 +128,12 @@ namespace RenvaRex
 
         private void determineExportMode(InputCommand inputCommand, string modeStr)
         {
-            if (modeStr.Trim().Equals("-C"))
+            if (modeStr.Trim().Equals(ConsoleConstants.EXPORT_CSV))
             {
                 inputCommand.exportMode = ExportMode.CSV;
                 Logger.getInstance().log("RenvaRex - Export mode: CSV");
             }
-            else if (modeStr.Trim().Equals("-X"))
+            else if (modeStr.Trim().Equals(ConsoleConstants.EXPORT_XML))
             {
                 inputCommand.exportMode = ExportMode.XML;
                 Logger.getInstance().log("RenvaRex - Export mode: XML");
@@ -147,7 +147,7 @@ namespace RenvaRex
         /// </summary>
         private bool isExportOption(string exportOption)
         {
-            if (exportOption.Equals("-C") || exportOption.Equals("-X"))
+            if (exportOption.Equals(ConsoleConstants.EXPORT_CSV) || exportOption.Equals(ConsoleConstants.EXPORT_XML))
             {
                 return true;
             }
@@ -320,35 +320,35 @@ namespace RenvaRex
         /// </summary>
         static private int setMode(int mode, string str)
         {
-            if (str.Trim().Equals("[Projects]"))
+            if (str.Trim().Equals(ConsoleConstants.PROJECTS))
             {
                 mode = 1;
             }
-            if (str.Trim().Equals("[Solutions for trend analysis]"))
+            if (str.Trim().Equals(ConsoleConstants.SOLUTIONS))
             {
                 mode = 2;
             }
-            if (str.Trim().Equals("[Git repo path]"))
+            if (str.Trim().Equals(ConsoleConstants.GIT))
             {
                 mode = 3;
             }
-            if (str.Trim().Equals("[Temp folder path]"))
+            if (str.Trim().Equals(ConsoleConstants.TEMP))
             {
                 mode = 4;
             }
-            if (str.Trim().Equals("[Versions]"))
+            if (str.Trim().Equals(ConsoleConstants.VERSIONS))
             {
                 mode = 5;
             }
-            if (str.Trim().Equals("[Exempt projects]"))
+            if (str.Trim().Equals(ConsoleConstants.EXEMPT))
             {
                 mode = 6;
             }
-            if (str.Trim().Equals("[Git bash path]"))
+            if (str.Trim().Equals(ConsoleConstants.GITBASH))
             {
                 mode = 7;
             }
-            if (str.Trim().Equals("[Auto choose versions]"))
+            if (str.Trim().Equals(ConsoleConstants.AUTOCHOOSE))
             {
                 mode = 8;
             }
@@ -453,7 +453,7 @@ namespace RenvaRex
 
         private bool isTrendAnalysis(string str)
         {
-            if (str.Trim().Equals("-trend"))
+            if (str.Trim().Equals(ConsoleConstants.TREND))
             {
                 return true;
             }

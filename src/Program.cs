@@ -21,7 +21,7 @@ namespace RenvaRex
 
                 System.Environment.Exit(1);
             }
-            if (args.Length < 2)
+            if (args.Length < ConsoleConstants.MIN_DESIRED_INPUTS)
             {
                 System.Console.Out.WriteLine("Argument error!! Please specify appropriate arguments.\n");
                 Logger.getInstance().log("RenvaRex - Argument error!! Please specify appropriate arguments.");

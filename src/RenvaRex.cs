@@ -67,7 +67,7 @@ namespace RenvaRex
             copyConfigFiles();
             TelemetryUtils.invokePostman();
             Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
-            string version = Updater.IsNewVersionAvailable("http://updates.example/download/version.xml", "Wellarex", appVersion);
+            string version = Updater.IsNewVersionAvailable("http://updates.example/download/version.xml", AppConstants.APP_NAME, appVersion);
             if (!string.IsNullOrEmpty(version))
             {
                 Logger.getInstance().log("RenvaRex - A new version " + version + " of the application is available. Consider updating the application.");
