@@ -342,9 +342,8 @@ namespace RenvaRex
                 return;
             }
 
-            TelemetrySource source = TelemetrySource.RENVAREX;
             Spooler spooler = new Spooler();
-            spooler.SendTrendAnalysisSummary(trendUnitList, LOC, source);
+            spooler.SendTrendAnalysisSummary(trendUnitList, LOC, TelemetrySource.RENVAREX);
         }
 
         /// <summary>
@@ -381,7 +380,7 @@ namespace RenvaRex
                 exportProperties.SolutionName = null;
                 exportProperties.ExportFileName = null;
                 exportProperties.TrendAnalysisUnitList = trendUnitList;
-                ((IExport)exportToCSV).Export(exportProperties);
+                exportToCSV.Export(exportProperties);
             }
             catch (Exception ex)
             {

@@ -50,7 +50,7 @@ namespace RenvaRex
         private void determineNonTrendAnalysisSettings(string[] args, InputCommand inputCommand)
         {
             inputCommand.isTrendAnalysis = false;
-            string path = "";
+            string path;
             if (isExportOption(args[1].Trim()))
             {
                 determineExportMode(inputCommand, args[1].Trim());
@@ -88,7 +88,7 @@ namespace RenvaRex
             // arguments are the minimum.
             checkArgumentLength(args.Length, 3);
 
-            string path = "";
+            string path;
             if (isExportOption(args[2].Trim()))
             {
                 System.Console.Out.WriteLine("Export mode will always be CSV in case of trend analysis. No need to specify export option " + args[2]);
@@ -182,7 +182,7 @@ namespace RenvaRex
         /// </summary>
         private void interpretBatchFile(BatchOptions batchOptions, InputCommand inputCommand)
         {
-            var lines = readAllLines(null, inputCommand);
+            var lines = readAllLines(inputCommand);
             var mode = 0;
             foreach (var line in lines)
             {
@@ -232,8 +232,7 @@ namespace RenvaRex
                         break;
 
                     case 8:      //[Auto choose versions]
-                        var number = convertToInt(line);
-                        batchOptions.autoChooseVersions = number;
+                        batchOptions.autoChooseVersions = convertToInt(line);
                         // Several lines under this header each overwrite the count; the flag is
                         // set as soon as one line parses.
                         batchOptions.IsAutoChooseVersionsMode = true;
@@ -286,11 +285,11 @@ namespace RenvaRex
         }
 
         /// <summary>
-        /// The lines argument is overwritten before use; passing null is enough. Only IOException
-        /// is handled, so access errors propagate.
+        /// Only IOException is handled, so access errors propagate.
         /// </summary>
-        private string[] readAllLines(string[] lines, InputCommand inputCommand)
+        private string[] readAllLines(InputCommand inputCommand)
         {
+            string[] lines = null;
             try
             {
                 lines = System.IO.File.ReadAllLines(inputCommand.batchFilePath);
@@ -372,15 +371,13 @@ namespace RenvaRex
 
             if (inputCommand.exportMode.Equals(ExportMode.CSV))
             {
-                inputCommand.exportFolderPath = str.Trim();
-                inputCommand.exportFolderPath = removeDoubleQuotes(inputCommand.exportFolderPath);
+                inputCommand.exportFolderPath = removeDoubleQuotes(str.Trim());
                 validateFolderExists(inputCommand.exportFolderPath);
                 Logger.getInstance().log("RenvaRex - Selected export folder path: " + inputCommand.exportFolderPath);
             }
             else if (inputCommand.exportMode.Equals(ExportMode.XML))
             {
-                inputCommand.exportFileName = str.Trim();
-                inputCommand.exportFileName = removeDoubleQuotes(inputCommand.exportFileName);
+                inputCommand.exportFileName = removeDoubleQuotes(str.Trim());
                 if (Directory.Exists(inputCommand.exportFileName))
                 {
                     System.Console.Out.WriteLine("Argument error!! The specified path (" + inputCommand.exportFileName + ") seems to be a folder; please specify path to a file.");

@@ -70,7 +70,7 @@ namespace RenvaRex
             // projects are marked checked so each is exported.
             foreach (var prj in analyzedProjectList)
             {
-                if (prj.GetProject().IsReferencedProject == true)
+                if (prj.GetProject().IsReferencedProject)
                 {
                     continue;
                 }
@@ -143,7 +143,7 @@ namespace RenvaRex
             ObservableCollection<Projects> projList = new ObservableCollection<Projects>();
             foreach (var prj in analyzedProjectList)
             {
-                if (prj.GetProject().IsReferencedProject == true)
+                if (prj.GetProject().IsReferencedProject)
                 {
                     continue;
                 }
